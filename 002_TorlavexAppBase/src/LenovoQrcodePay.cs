@@ -1,3 +1,4 @@
+using Torlavex.AppBase.Pay;
 using Torlavex.Models.App;
 using Torlavex.Server;
 using Torlavex.Server.Models;

@@ -1,3 +1,4 @@
+using Torlavex.AppBase.Pay;
 using Torlavex.LenovoSdk;
 using Torlavex.LenovoSdk.Models;
 using Torlavex.Models.App;
@@ -115,7 +116,7 @@ namespace Torlavex.AppBase
                     GoodId = goods.Id,
                     Token = qrcodeLoginInfo.Token,
                 };
-                if (goods.GoodsType == GoodsType.Vip)
+                if (goods.GoodsType == GoodsType.Subscription)
                 {
                     lenovoOrderParams.VipType = goods.VipType;
                 }
@@ -232,7 +233,7 @@ namespace Torlavex.AppBase
                     Token = "",
                     DeviceId = AppManager.Current.Account.User.LoginId,
                 };
-                if (goods.GoodsType == GoodsType.Vip)
+                if (goods.GoodsType == GoodsType.Subscription)
                 {
                     lenovoOrderParams.VipType = goods.VipType;
                 }
@@ -370,7 +371,7 @@ namespace Torlavex.AppBase
                 Token = "",
                 DeviceId = deviceId,
             };
-            if (goods.GoodsType == GoodsType.Vip)
+            if (goods.GoodsType == GoodsType.Subscription)
             {
                 lenovoOrderParams.VipType = goods.VipType;
             }

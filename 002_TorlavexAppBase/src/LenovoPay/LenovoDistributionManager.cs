@@ -6,7 +6,6 @@
  * that list and pass a chosen app to DownloadAndInstallAppAsync. The VIP type is sent as the entry
  * position on every request.
  */
-using Torlavex.Common.DataEntityBuilder;
 using Torlavex.Common.TorlavexDev;
 using Torlavex.LenovoApi.Models.LenovoDistribution;
 using Torlavex.LenovoSdk;

@@ -60,10 +60,11 @@ namespace Torlavex.AppBase.LenovoPay
             LenovoPayConfig lenovoPayConfig = payment.GetAttachedPropertyValue("LenovoPayConfig") as LenovoPayConfig;
            
             // Refunds the full order amount times 100, cut to an int, so 12.5 becomes 1250;
-            // OutTradeNo must be numeric, because long.Parse throws otherwise.
+            // OutTradeNo must be numeric, because decimal.Parse throws otherwise (its 21 digits
+            // do not fit a long).
             var lenovoOrder = new LenovoOrderRefundParams
             {
-                TradeNo = long.Parse(orderData.OutTradeNo),
+                TradeNo = decimal.Parse(orderData.OutTradeNo),
                 RefundAmount = (int)(orderData.OrderAmount * 100)
             };
 

@@ -171,7 +171,7 @@ namespace Torlavex.AppBase.Pay
             else
             {
                 // Goods of type Time are rejected in deduction mode before anything is uploaded.
-                if (goods.GoodsType == GoodsType.Time)
+                if (goods.GoodsType == GoodsType.Times)
                 {
                     throw new PaymentException("The deduction mode does not support the times purchase.");
                 }
@@ -299,7 +299,7 @@ namespace Torlavex.AppBase.Pay
             }
             else
             {
-                if (goods.GoodsType == GoodsType.Time)
+                if (goods.GoodsType == GoodsType.Times)
                 {
                     throw new PaymentException("The deduction mode does not support the times purchase.");
                 }
