@@ -1,6 +1,7 @@
 using System.Windows;
 using DesktopArrangeOnly.Models;
 using DesktopArrangeOnly.Services;
+using DesktopArrangeOnly.ViewModels;
 
 namespace DesktopArrangeOnly;
 
@@ -16,5 +17,12 @@ public partial class App : Application
         base.OnStartup(e);
         var configStore = new ConfigStore();
         Config = configStore.Load();
+
+        var viewModel = new MainViewModel(configStore);
+        MainWindow = new MainWindow(viewModel);
+        MainWindow.Show();
+        DesktopWindowService.SetNativeDesktopIconsVisible(!Config.HideNativeDesktopIcons);
+        Exit += (_, _) => viewModel.Save();
+        _ = viewModel.RefreshAsync();
     }
 }
