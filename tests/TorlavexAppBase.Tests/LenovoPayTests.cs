@@ -72,6 +72,25 @@ namespace TorlavexAppBase.Tests
         }
 
         [Fact]
+        public void SingleFlowRegistrations_RegisterOnlyTheirOwnFlow()
+        {
+            var flows = new (Action<PaymentManager> Register, PayType PayType)[]
+            {
+                (mgr => mgr.RegisterLenovoQrcodePayV1_LenovoAccount(Config()), PayType.LenovoQrcode_Token),
+                (mgr => mgr.RegisterLenovoQrcodePayV1_NoLenovoAccount(Config()), PayType.LenovoQrcode_NotLogin),
+                (mgr => mgr.RegisterLenovoQrcodePayV1_Device(Config()), PayType.LenovoQrcode_DeviceId)
+            };
+
+            foreach (var flow in flows)
+            {
+                var mgr = new PaymentManager();
+                flow.Register(mgr);
+                Assert.Equal([flow.PayType], flows.Select(f => f.PayType).Where(payType => mgr.GetQrcodePay(payType) != null));
+                Assert.IsType<LenovoPayConfig>(mgr.GetAttachedPropertyValue("LenovoPayConfig"));
+            }
+        }
+
+        [Fact]
         public async Task ServerQrcodePay_CreatesOrderWithTheServersTradeUrl()
         {
             var mgr = SignedIn();
