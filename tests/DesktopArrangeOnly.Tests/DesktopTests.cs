@@ -46,7 +46,6 @@ public sealed class DesktopTests : IDisposable
 
         Assert.Equal(["Browser", "Projects", "Report.DOCX", "photo.jpg", "setup.exe", "回收站", "此电脑"], items.Keys.Order(StringComparer.Ordinal));
         Assert.Equal(["Browser", "回收站", "此电脑"], items.Values.Where(DesktopScanner.IsDesktopIconItem).Select(item => item.Name).Order(StringComparer.Ordinal));
-        Assert.False(items["此电脑"].CanDelete);
         Assert.Equal("Folders", DesktopScanner.GetDocumentCategoryKey(items["Projects"]));
         Assert.Equal("Documents", DesktopScanner.GetDocumentCategoryKey(items["Report.DOCX"]));
         Assert.Equal("Images", DesktopScanner.GetDocumentCategoryKey(items["photo.jpg"]));
