@@ -22,7 +22,11 @@ public partial class App : Application
         MainWindow = new MainWindow(viewModel);
         MainWindow.Show();
         DesktopWindowService.SetNativeDesktopIconsVisible(!Config.HideNativeDesktopIcons);
-        Exit += (_, _) => viewModel.Save();
+        Exit += (_, _) =>
+        {
+            viewModel.Save();
+            DesktopWindowService.SetNativeDesktopIconsVisible(true);
+        };
         _ = viewModel.RefreshAsync();
     }
 }

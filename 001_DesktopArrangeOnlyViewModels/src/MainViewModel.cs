@@ -1590,7 +1590,7 @@ public sealed class MainViewModel : ViewModelBase
     {
         var workAreaHeight = Math.Max(
             DesktopIconSlotHeight,
-            SystemParameters.PrimaryScreenHeight / Math.Max(0.1, DpiService.GetScale()) - 16);
+            SystemParameters.PrimaryScreenHeight - 16);
         return Math.Max(1, (int)Math.Floor(workAreaHeight / DesktopIconSlotHeight));
     }
 

@@ -22,7 +22,7 @@ public partial class MainWindow : Window
     private DesktopGroup? focusedGroup;
     private Point? dragStart;
     private Point? selectionStart;
-    private bool desktopLoaded;
+    private int appliedRowsPerColumn;
 
     public MainWindow(MainViewModel viewModel)
     {
@@ -44,15 +44,22 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// The rows are applied once the first scan has put the icons in place: applying them saves
-    /// the icon layout, which must not happen while the grid is still empty.
+    /// the icon layout, which must not happen while the grid is still empty. After that they are
+    /// applied whenever the window's height or the icon size gives another count.
     /// </summary>
     private void ViewModel_Refreshed(object? sender, EventArgs e)
     {
         ApplyIconSize();
-        if (!desktopLoaded)
+        ApplyRowsPerColumn();
+    }
+
+    private void ApplyRowsPerColumn()
+    {
+        var rows = RowsPerColumn;
+        if (rows != appliedRowsPerColumn)
         {
-            desktopLoaded = true;
-            viewModel.ApplyDesktopIconRowsPerColumn(RowsPerColumn);
+            appliedRowsPerColumn = rows;
+            viewModel.ApplyDesktopIconRowsPerColumn(rows);
         }
     }
 
@@ -66,9 +73,9 @@ public partial class MainWindow : Window
     private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
     {
         viewModel.ApplyVisibleAreaSize(ActualWidth, ActualHeight);
-        if (desktopLoaded)
+        if (appliedRowsPerColumn > 0)
         {
-            viewModel.ApplyDesktopIconRowsPerColumn(RowsPerColumn);
+            ApplyRowsPerColumn();
         }
     }
 

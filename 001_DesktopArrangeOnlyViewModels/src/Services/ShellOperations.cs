@@ -58,7 +58,7 @@ public static class ShellOperations
     }
 
     /// <summary>
-    /// 在原文件夹内改名；文件名没写扩展名时保留原扩展名
+    /// 在原文件夹内改名；新名字的扩展名与原扩展名不同时补上原扩展名
     /// </summary>
     public static bool Rename(string oldPath, string newName, out string newPath)
     {
