@@ -1590,7 +1590,7 @@ public sealed class MainViewModel : ViewModelBase
     {
         var workAreaHeight = Math.Max(
             DesktopIconSlotHeight,
-            SystemParameters.PrimaryScreenHeight - 16);
+            SystemParameters.WorkArea.Height);
         return Math.Max(1, (int)Math.Floor(workAreaHeight / DesktopIconSlotHeight));
     }
 
