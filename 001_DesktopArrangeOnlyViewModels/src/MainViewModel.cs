@@ -1427,7 +1427,7 @@ public sealed class MainViewModel : ViewModelBase
                 .Select(item => new DesktopMovePatternEntry(item, item.DesktopRow - minRow, item.DesktopColumn - minColumn))
                 .ToList();
             var distinctSlots = pattern.Select(entry => new DesktopGridSlot(entry.RowOffset, entry.ColumnOffset)).Distinct().Count();
-            if (distinctSlots == pattern.Count)
+            if (distinctSlots == pattern.Count && pattern.Max(entry => entry.RowOffset) < rowsPerColumn)
             {
                 return pattern;
             }

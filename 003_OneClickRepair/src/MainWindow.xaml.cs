@@ -52,7 +52,11 @@ namespace OneClickRepair
                 if (processes.Count() > 0)
                 {
 
-                    processes.First().Kill();
+                    foreach (Process process in processes)
+                    {
+                        process.Kill();
+                        process.WaitForExit();
+                    }
                 }
 
                 string torlaVexPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorlaVex");
@@ -107,7 +111,7 @@ namespace OneClickRepair
 
             progressBar.Visibility = Visibility.Hidden;
             OpenApp.Visibility = Visibility.Visible;
-            repairTxt.Text = "修复成功";
+            repairTxt.Text = IsRepairSuccess ? "修复成功" : "修复失败";
         }
     }
 }
