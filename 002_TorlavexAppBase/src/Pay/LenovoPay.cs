@@ -170,7 +170,7 @@ namespace Torlavex.AppBase.Pay
             }
             else
             {
-                // Goods of type Time are rejected in deduction mode before anything is uploaded.
+                // Goods of type Times are rejected in deduction mode before anything is uploaded.
                 if (goods.GoodsType == GoodsType.Times)
                 {
                     throw new PaymentException("The deduction mode does not support the times purchase.");
@@ -234,20 +234,20 @@ namespace Torlavex.AppBase.Pay
             }
             // The owner handle stays IntPtr.Zero when no parent window is given, or when that
             // window has no native handle yet.
-            var pro = IntPtr.Zero;
+            var ownerHandle = IntPtr.Zero;
             if (parentWindow != null)
             {
-                pro = new WindowInteropHelper(parentWindow).Handle;
+                ownerHandle = new WindowInteropHelper(parentWindow).Handle;
             }
             // The SDK checkout is started through UIEx.RunOnUI and awaited until it yields a
             // result.
             LenovoSdkOrderResult result = await UIEx.RunOnUI(async () =>
             {
-                return await LenovoSdkHelper.PayByTokenAsync(paramsData, pro);
+                return await LenovoSdkHelper.PayByTokenAsync(paramsData, ownerHandle);
             });
             // Only the status value 0x1B86 counts as paid. Every other PayStatus returns false
             // rather than throwing, even though the server order was already recorded.
-            return (int)result.PayStatus == 0x1B86;
+            return result.PayStatus == 0x1B86;
         }
 
         /// <summary>
@@ -360,17 +360,17 @@ namespace Torlavex.AppBase.Pay
                 paramsData.UserAccount = AppManager.Current.Account.User.LoginId;
                 paramsData.ContractNotify = this._config.ContractNotify;
             }
-            var pro = IntPtr.Zero;
+            var ownerHandle = IntPtr.Zero;
             if (parentWindow != null)
             {
-                pro = new WindowInteropHelper(parentWindow).Handle;
+                ownerHandle = new WindowInteropHelper(parentWindow).Handle;
             }
             LenovoSdkOrderResult result = await UIEx.RunOnUI(async () =>
             {
-                return await LenovoSdkHelper.PayAsync(paramsData, pro);
+                return await LenovoSdkHelper.PayAsync(paramsData, ownerHandle);
             });
             // Same paid test as the token flow.
-            return (int)result.PayStatus == 0x1B86;
+            return result.PayStatus == 0x1B86;
         }
         /// <summary>
         /// Shared by both flows for the random suffix of the order number.
