@@ -178,8 +178,6 @@ namespace Torlavex.AppBase
                 }
             }
             
-            var lenovoPayResult = default(LenovoSdkQrcodeOrderResult);
-
             var lenovoPayParams = new LenovoSdkOrderParams_PayByToken
             {
                 AppId = _config.AppId,
@@ -201,9 +199,7 @@ namespace Torlavex.AppBase
                 lenovoPayParams.ProductId = ldParams.ProductId;
                 lenovoPayParams.ContractNotify = _config.ContractNotify;
             }
-            lenovoPayResult = await LenovoSdkHelper.QrcodePayByTokenAsync(lenovoPayParams);            
-
-            return lenovoPayResult;
+            return await LenovoSdkHelper.QrcodePayByTokenAsync(lenovoPayParams);
         }
 
         async Task<LenovoSdkQrcodeOrderResult> PayNotLoginAsync(OrderInfo orderInfo, GoodsInfo goods)
@@ -296,8 +292,6 @@ namespace Torlavex.AppBase
                 }
             }
 
-            var lenovoPayResult = default(LenovoSdkQrcodeOrderResult);
-
             var lenovoPayParams = new LenovoSdkOrderParams_Pay
             {
                 AppId = _config.AppId,
@@ -322,9 +316,7 @@ namespace Torlavex.AppBase
                 lenovoPayParams.ContractNotify = _config.ContractNotify;
             }
 
-            lenovoPayResult = await LenovoSdkHelper.QrcodePayAsync(lenovoPayParams);            
-
-            return lenovoPayResult;
+            return await LenovoSdkHelper.QrcodePayAsync(lenovoPayParams);
         }
 
         async Task<LenovoSdkQrcodeOrderResult> PayByDeviceIdAsync(OrderInfo orderInfo, GoodsInfo goods)
@@ -390,8 +382,6 @@ namespace Torlavex.AppBase
                 throw new Common.PaymentException(uploadLenovoOrderResult.SourceContent);
             }
 
-            var lenovoPayResult = default(LenovoSdkQrcodeOrderResult);
-
             var lenovoPayParams = new LenovoSdkOrderParams_PayByDeviceID
             {
                 AppId = _config.AppId,
@@ -406,8 +396,7 @@ namespace Torlavex.AppBase
                 DeviceId = deviceId,
             };
 
-            lenovoPayResult = await LenovoSdkHelper.QrcodePayByDeviceIDAsync(lenovoPayParams);
-            return lenovoPayResult;
+            return await LenovoSdkHelper.QrcodePayByDeviceIDAsync(lenovoPayParams);
         }
 
         public async Task<PayState> QueryPayStateAsync(QrcodeModel model)

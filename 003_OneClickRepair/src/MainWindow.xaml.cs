@@ -29,7 +29,7 @@ namespace OneClickRepair
 
                 Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Close();
             }
@@ -72,7 +72,7 @@ namespace OneClickRepair
                     IsRepairSuccess = true;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }

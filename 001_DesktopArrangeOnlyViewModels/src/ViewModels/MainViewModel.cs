@@ -431,8 +431,7 @@ public sealed class MainViewModel : ViewModelBase
         }
 
         var focusedItem = DesktopIcons.FirstOrDefault(x => x.IsFirstSelected) ??
-                          DesktopIcons.FirstOrDefault(x => x.IsSelected) ??
-                          null;
+                          DesktopIcons.FirstOrDefault(x => x.IsSelected);
         if (focusedItem is null)
         {
             SelectDesktopIcon(DesktopIcons.OrderBy(item => item.DesktopColumn).ThenBy(item => item.DesktopRow).First());
